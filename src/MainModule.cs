@@ -28,7 +28,7 @@ namespace Belvelor.NetGenie.UI
 	            if (process.Id != current.Id) 
 				{ 
 	                //Make sure that the process is running from the exe file. 
-	                if (System.Reflection.Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == current.MainModule.FileName) 
+	                if (System.Reflection.Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName) 
 					{
 	                    //Return the other process instance.
 						return process;
