@@ -164,7 +164,6 @@ namespace Belvelor.NetGenie.UI
 
 			this.Pic_DorleLia = new System.Windows.Forms.PictureBox();
 			System.Drawing.Bitmap bitmap    = new System.Drawing.Bitmap(typeof(SplashForm).Assembly.GetManifestResourceStream("Belvelor.NetGenie.UI.logo.png"));
-			System.Resources.ResourceManager rm = new System.Resources.ResourceManager("Belvelor.NetGenie.Studio.Images", System.Reflection.Assembly.GetExecutingAssembly());
 
 			this.SuspendLayout();
 
