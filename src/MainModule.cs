@@ -163,12 +163,11 @@ namespace Belvelor.NetGenie.UI
 			this.Panel_Splash.SuspendLayout();
 
 			this.Pic_DorleLia = new System.Windows.Forms.PictureBox();
-			System.Drawing.Bitmap bitmap    = new System.Drawing.Bitmap(typeof(SplashForm).Assembly.GetManifestResourceStream("Belvelor.NetGenie.UI.logo.png"));
 
 			this.SuspendLayout();
 
 			this.Pic_DorleLia.Cursor = System.Windows.Forms.Cursors.Hand;
-			this.Pic_DorleLia.Image = (System.Drawing.Image)bitmap;
+			this.Pic_DorleLia.Image = new System.Drawing.Bitmap(typeof(SplashForm).Assembly.GetManifestResourceStream("Belvelor.NetGenie.UI.logo.png"));
 			this.Pic_DorleLia.Location = new System.Drawing.Point(0, 0);
 			this.Pic_DorleLia.Name = "Pic_DorleLia";
 			this.Pic_DorleLia.Size = new System.Drawing.Size(498, 372);
