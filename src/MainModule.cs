@@ -86,9 +86,8 @@ namespace Belvelor.NetGenie.UI
 				{
 					// The path is relative to the working directory, and FileMode.Create replaces
 					// any earlier log.
-					StreamWriter pLogFile	= null;
 					// Save the Error Messages into a Text File
-					pLogFile				= new StreamWriter(File.Open("../CRASH_ERROR.txt", FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
+					StreamWriter pLogFile	= new StreamWriter(File.Open("../CRASH_ERROR.txt", FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
 					pLogFile.WriteLine		("####################################################");
 					pLogFile.WriteLine		("ERROR:"+ DateTime.Now.ToLongTimeString() + 
 															  ":MainFunction: Error in Main" + ex + " " + ex.StackTrace);														  
